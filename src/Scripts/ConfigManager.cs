@@ -8,7 +8,7 @@ namespace ALDAREX
 /// <summary>
 /// ゲームレベルでのコンフィグ管理。
 /// </summary>
-public class ConfigManager : SingletonMonoBehaviour<ConfigManager> {
+public class ConfigManager : SingletonMonoBehaviour<ConfigManager>, IConfigSound {
 
     [SerializeField]
     [Tooltip("解像度を初期設定するか？")]
@@ -85,6 +85,24 @@ public class ConfigManager : SingletonMonoBehaviour<ConfigManager> {
     }
 
     public string SavePath => SaveData.SavePath;
+
+    public float GetVolume(ELSoundManager.VolumeType type) {
+        return GetSaveParam($"Volume{type}", 100) / 100f;
+    }
+
+    public void SetVolume(ELSoundManager.VolumeType type, float volume, bool save) {
+        SetSaveParam($"Volume{type}", Mathf.RoundToInt(volume * 100));
+        if (save)
+            Save();
+    }
+
+    public bool isMuteSound() {
+        return GetSaveParam("Mute", 0) != 0;
+    }
+
+    public void MuteSound(bool mute) {
+        SetSaveParam("Mute", mute ? 1 : 0);
+    }
 
     Dictionary<string,int>_tempParams = new Dictionary<string, int>();
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Baum2;
-using Baum2.Cache;
+using static Baum2.Cache;
 using DG.Tweening;
 using Spine.Unity;
 using System.Linq;

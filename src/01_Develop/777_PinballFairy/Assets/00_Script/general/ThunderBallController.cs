@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using DG.Tweening;
 
 namespace ALDAREX
@@ -7,7 +8,7 @@ namespace ALDAREX
 	/// <summary>
 	/// 雷球の動かし方を決めるコンポーネント.
 	/// </summary>
-	public class ThunderBallController : MonoBehaviour
+	public class ThunderBallController : MonoBehaviour, IPointerClickHandler
 	{
 		/// <summary>
 		/// 動作タイプ.
@@ -278,6 +279,18 @@ namespace ALDAREX
 				_freq = freq;
 			}
         }
+
+		/// <summary>
+		/// クリックで切られる処理(雷球ゲームのみ).
+		/// </summary>
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			var main = FindObjectOfType<ThunderBallMain>();
+			if (main == null || !isActionReady || isPause)
+				return;
+			Kill();
+			main.OnAttack();
+		}
 
 		/// <summary>
 		/// 当たった時の処理.
