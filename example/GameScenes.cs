@@ -10,11 +10,12 @@ namespace Example
 {
     public static partial class Scenes
     {
-        /// <summary>どのゲームにもあるもの: 本、クリック待ち、メッセージ、タイマ、時間切れ、宝玉</summary>
+        /// <summary>どのゲームにもあるもの: 本、クリック待ち、メッセージ、タイマ、時間切れ、宝玉。操作するUIの置き場(本の下)を返す</summary>
         static GameObject Game<T>(string clearKey, out T main) where T : MonoBehaviour
         {
             var canvas = Common();
             main = New("Game").AddComponent<T>();
+            var play = New("Play", canvas);
             var book = New("Book", canvas, 0, 0, 7.5f, 10).AddComponent<SkeletonGraphic>();
             book.skeletonDataAsset = Data().AddAnimation("Mbook_GameOk1", 1.5f).AddAnimation("Mbook_GameOk2", 1.5f)
                 .AddAnimation("Mbook_GameWin", 2f).AddAnimation("Mbook_GameOver", 2f);
@@ -34,7 +35,7 @@ namespace Example
                 jewel.AddComponent<SpriteRenderer>();
                 main.Set("_hougyokuPrefab", Engine.Prefab(jewel)).Set("_hougyokuPosition", New("Jewels", null, -1.5f, 4.5f).transform);
             }
-            return canvas;
+            return play;
         }
 
         /// <summary>雷球のプレハブ</summary>

@@ -28,6 +28,7 @@ namespace Example
         {
             var a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (a.Length == 0 || a[0].StartsWith("#")) return;
+            Engine.RunStarts();
             try
             {
                 switch (a[0])

@@ -93,12 +93,7 @@ namespace UnityEngine
             Input.down = Input.press;
             Input.press = false;
             Physics2D.Simulate();
-            foreach (var b in Live().Where(b => !b.started && b.isActiveAndEnabled).ToArray())
-            {
-                if (!b.isActiveAndEnabled || b.started) continue;
-                b.started = true;
-                Call(b, "Start");
-            }
+            RunStarts();
             foreach (var b in Live().Where(b => b.started).ToArray())
                 if (b.isActiveAndEnabled) Call(b, "Update");
             DG.Tweening.DOTween.Tick(Time.deltaTime);
@@ -110,6 +105,17 @@ namespace UnityEngine
                 var n = _nextScene;
                 _nextScene = null;
                 LoadScene(n);
+            }
+        }
+
+        /// <summary>まだの Start を呼ぶ(フレームの初め、入力の前)</summary>
+        public static void RunStarts()
+        {
+            foreach (var b in Live().Where(b => !b.started && b.isActiveAndEnabled).ToArray())
+            {
+                if (!b.isActiveAndEnabled || b.started) continue;
+                b.started = true;
+                Call(b, "Start");
             }
         }
 
@@ -253,7 +259,7 @@ namespace UnityEngine
         {
             for (var t = type; t != null && t != stop && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
                         yield return f;
         }
 
