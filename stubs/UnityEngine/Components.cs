@@ -115,7 +115,6 @@ namespace UnityEngine
         public float stateTime => _time;
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) && v;
 
         public void Play(string stateName)
         {

@@ -44,6 +44,7 @@ namespace UnityEngine
             Input.press = Input.down = false;
             Random.InitState(0);
             Cursor.current = null;
+            Screen.SetResolution(1024, 768, false);
         }
 
         public static void RegisterScene(string name, Action build) => _scenes[name] = build;
@@ -323,14 +324,12 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 720;
-        public static int height { get; private set; } = 960;
-        public static bool fullScreen { get; private set; }
+        public static int width { get; private set; } = 1024;
+        public static int height { get; private set; } = 768;
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 

@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     [Serializable]
@@ -24,12 +23,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase<UnityAction>
     {
         public void Invoke() { foreach (var l in Listeners.ToArray()) l(); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
-    {
-        public void Invoke(T0 a0) { foreach (var l in Listeners.ToArray()) l(a0); }
     }
 
     [Serializable]

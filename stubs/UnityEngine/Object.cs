@@ -103,8 +103,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Engine.Tree(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
 
-        public bool CompareTag(string t) => tag == t;
-
         /// <summary>メソッド名で呼び出す(非公開メソッドも、無効なコンポーネントも)</summary>
         public void SendMessage(string methodName, object value = null)
         {
