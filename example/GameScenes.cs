@@ -4,6 +4,7 @@ using System.Linq;
 using ALDAREX;
 using Spine.Unity;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Example
@@ -60,7 +61,7 @@ namespace Example
             if (collider)
             {
                 go.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
-                var hit = new UnityEngine.Events.UnityEvent();
+                var hit = new UnityEvent();
                 hit.AddListener(Method(main, "OnAttack"));
                 ashley.Set("_events", hit);
             }

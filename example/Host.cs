@@ -80,7 +80,7 @@ namespace Example
 
         static Vector2 ScreenOf(GameObject go) => Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(go.transform.position) : Vector2.zero;
 
-        static PointerEventData Pointer(GameObject go) => new PointerEventData { position = ScreenOf(go), pressPosition = ScreenOf(go) };
+        static PointerEventData Pointer(GameObject go) => new PointerEventData { position = ScreenOf(go) };
 
         static void Click(GameObject go)
         {
@@ -94,7 +94,7 @@ namespace Example
 
         static void Drag(GameObject go, int steps, float[] p)
         {
-            var e = new PointerEventData { position = new Vector2(p[0], p[1]), pressPosition = new Vector2(p[0], p[1]) };
+            var e = new PointerEventData { position = new Vector2(p[0], p[1]) };
             Input.mousePosition = e.position;
             var pressed = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler) ?? go;
             var drag = ExecuteEvents.GetEventHandler<IDragHandler>(go) ?? ExecuteEvents.GetEventHandler<IBeginDragHandler>(go);

@@ -42,7 +42,11 @@ namespace Tests
 
         protected static T Get<T>(string name) => Host.Find(name).GetComponent<T>();
 
-        protected string Saved() => File.Exists(Path.Combine(Dir, "savedata.txt")) ? File.ReadAllText(Path.Combine(Dir, "savedata.txt")) : "";
+        protected string Saved()
+        {
+            var path = Path.Combine(Dir, "savedata.txt");
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
 
         protected int Heard(string sound) => Log.Count(l => l.StartsWith($"[sound] play {sound} "));
 

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public bool isTrigger = true;
         public Vector2 offset;
 
         /// <summary>ワールド座標の矩形(中心と半分の大きさ)</summary>

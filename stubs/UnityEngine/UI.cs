@@ -23,7 +23,6 @@ namespace UnityEngine.EventSystems
     {
         /// <summary>ポインタの画面座標</summary>
         public Vector2 position;
-        public Vector2 pressPosition;
     }
 
     public class UIBehaviour : MonoBehaviour
@@ -51,11 +50,10 @@ namespace UnityEngine.EventSystems
         {
             var hs = Handlers<T>(target);
             foreach (var h in hs)
-                if ((h as Behaviour)?.isActiveAndEnabled ?? true)
-                {
-                    try { functor(h, eventData); }
-                    catch (System.Exception e) { Debug.LogException(e); }
-                }
+            {
+                try { functor(h, eventData); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
             return hs.Length > 0;
         }
 
@@ -86,15 +84,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : UIBehaviour, IPointerClickHandler
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -103,7 +95,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (interactable) onClick.Invoke();
+            onClick.Invoke();
         }
     }
 }

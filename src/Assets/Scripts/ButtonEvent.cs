@@ -100,25 +100,22 @@ namespace ALDAREX
         {
             if (isLock || _clickWithTimer == null || _timer < 0f) return;
             _timer -= Time.deltaTime;
-            if (_timer < 0f)
-            {
-                var ev = _clickWithTimer;
-                _clickWithTimer = null;
-                ev(true);
-            }
+            if (_timer < 0f) FireClickWithTimer(true);
+        }
+
+        /// <summary>待ち時間付きクリックを1度だけ通知する</summary>
+        private void FireClickWithTimer(bool timeUp)
+        {
+            var ev = _clickWithTimer;
+            _clickWithTimer = null;
+            ev(timeUp);
         }
 
         public void OnPointerClick(PointerEventData eventData)
         {
             if (isLock) return;
-            if (_clickWithTimer != null)
-            {
-                var ev = _clickWithTimer;
-                _clickWithTimer = null;
-                ev(false);
-                return;
-            }
-            _click?.Invoke();
+            if (_clickWithTimer != null) FireClickWithTimer(false);
+            else _click?.Invoke();
         }
 
         public void OnPointerDown(PointerEventData eventData)
