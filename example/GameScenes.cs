@@ -29,7 +29,7 @@ namespace Example
             var timeUp = New("TimeUp", canvas, 0, 0, 4, 1);
             var click = Image("ClickWait", canvas, 0, 0, 7.5f, 10).AddComponent<ButtonEvent>();
             main.Set("_bookAnime", book).Set("_clickWait", click).Set("_messageObjects", messages).Set("_timerAnimator", new[] { timer })
-                .Set("_timeUpObject", timeUp).Set("_clearKey", clearKey).Set("_soundEffects", new[] { 10, 11, 12, 13, 15 }).Set("_soundBGM", 101);
+                .Set("_timeUpObject", timeUp).Set("_clearKey", clearKey).Set("_soundBGM", 101);
             if (main is ThunderBallMain || main is SniperMain || main is CaptureMain)
             {
                 var jewel = New("Jewel");

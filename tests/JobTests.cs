@@ -218,6 +218,9 @@ namespace Tests
             Assert.Equal(new[] { -30f, -60f }, reported);
             mouse.isPause = true;
             Do("drag PeelArea 2 360 500 360 440");
+            Assert.Equal(2, reported.Count);
+            mouse.isPause = false;
+            Do("drag PeelArea 2 360 500 360 440");
             Assert.Equal(4, reported.Count);
         }
     }

@@ -109,6 +109,15 @@ namespace Tests
             sound.Stop(ELSoundManager.VolumeType.BGM);
             Assert.Contains("[sound] stop bgm_menu", Log);
             Assert.Contains("[sound] stop bgm_game", Log);
+            sound.PlaySoundEffectID(2);
+            sound.PlaySoundEffect("se_peel");
+            sound.PlaySoundEffectID(2);
+            Assert.StartsWith("[sound] play se_cut ", Log.Last());
+            sound.PlayBGM("bgm_title");
+            Assert.True(sound.IsPlay("bgm_title"));
+            Assert.False(sound.IsPlay("se_ivy"));
+            sound.Stop("bgm_title");
+            Assert.False(sound.IsPlay("bgm_title"));
             Assert.Contains(sound.PlayMultiSoundID(new[] { 1, 2 }), new[] { 1, 2 });
             Assert.Equal(0, sound.PlayMultiSoundID(new int[0]));
         }
@@ -246,6 +255,19 @@ namespace Tests
             Do("click Omake1Again", "wait 0.1");
             Assert.Contains("playing o1_touch", Host.Show());
             Do("click Omake1Back", "wait 1.2");
+            Assert.Equal("Title", Engine.SceneName);
+        }
+
+        [Fact]
+        public void OmakeRunsWithoutFadeMaskOrWithUnsetControllers()
+        {
+            Host.Start("Omake");
+            Host.Find("Omake2").SetActive(false);
+            Get<OmakeMain>("Omake").Set("_controller", new List<OmakeController> { Get<OmakeController>("Omake1"), null }).Set("maskImage", null);
+            Do("wait 1.5", "click Omake1Touch", "wait 1.5", "click Omake1Touch", "wait 0.2");
+            Assert.Equal(1f, Get<SkeletonAnimation>("Omake1Spine").AnimationState.TimeScale);
+            Assert.Contains("playing o1_react", Host.Show());
+            Do("click Omake1Back", "wait 0.1");
             Assert.Equal("Title", Engine.SceneName);
         }
 

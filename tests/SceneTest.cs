@@ -84,6 +84,7 @@ namespace Tests
             Assert.Equal(1, Heard("se_gameover"));
             Assert.DoesNotContain(clearKey + "=1", Saved());
             CloseBookToTitle();
+            Assert.Equal(1, Heard("se_book_lose"));
         }
     }
 }

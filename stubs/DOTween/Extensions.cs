@@ -17,6 +17,12 @@ namespace DG.Tweening
             if (t != null) t.onComplete = action;
             return t;
         }
+
+        public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
+        {
+            if (t != null) t.link = gameObject;
+            return t;
+        }
     }
 
     public static class TweenExtensions

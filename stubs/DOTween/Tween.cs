@@ -12,6 +12,7 @@ namespace DG.Tweening
         internal Ease ease = Ease.Unset;
         internal TweenCallback onComplete;
         internal Sequence owner;   // set when a Sequence drives this tween
+        internal UnityEngine.GameObject link;   // killed when this object is destroyed (SetLink)
         internal bool started, done;
 
         internal Tween(float duration)
@@ -32,7 +33,7 @@ namespace DG.Tweening
         internal void GoTo(float time)
         {
             if (done) return;
-            if (TargetDestroyed) { done = true; return; }
+            if (TargetDestroyed || (link is object && link == null)) { done = true; return; }
             try
             {
                 if (!started) { started = true; Begin(); }

@@ -52,7 +52,7 @@ namespace ALDAREX
             }
             for (var i = 0; i < _controller.Count; i++) {
                 //先に表示オンにしないとEnableでダメ
-                if (_controller[sceneID] != null) {
+                if (_controller[i] != null) {
                     if (i == sceneID) {
                         _controller[i].gameObject.SetActive(true);
                     } else {
@@ -75,6 +75,7 @@ namespace ALDAREX
         {
             if (maskImage == null)
             {
+                act?.Invoke();
                 return;
             }
             //再生
@@ -101,6 +102,7 @@ namespace ALDAREX
         {
             if (maskImage == null)
             {
+                act?.Invoke();
                 return;
             }
             //再生

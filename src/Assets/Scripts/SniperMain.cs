@@ -51,8 +51,8 @@ namespace ALDAREX
         int[] _soundShot = new int[] { 4, 5 };
         [SerializeField, Tooltip("BGM")]
         int _soundBGM = 101;
-        [SerializeField, Tooltip("0:Start/1:Clear/2:GameOver/3:BookClose")]
-        int[] _soundEffects = new int[] { 10, 11, 12, 13 };
+        [SerializeField, Tooltip("0:Start/1:Clear/2:GameOver/3:WinBookClose/4:LoseBookClose")]
+        int[] _soundEffects = new int[] { 10, 11, 12, 13, 15 };
 
         [SerializeField]
         GameObject _timeUpObject;

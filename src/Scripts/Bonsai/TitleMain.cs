@@ -330,6 +330,7 @@ namespace ALDAREX
                 {
                     _nextButtonId = buttonId;
                     _infoAnimation.gameObject.SetActive(true);
+                    _infoAnimation.AnimationState.Complete -= OnAnimationState_Complete;
                     _infoAnimation.AnimationState.Complete += OnAnimationState_Complete;
                     _infoAnimation.AnimationState.SetAnimation(0, _controlInfo[buttonId], false);
                     _infoAnimation.AnimationState.AddEmptyAnimation(0, 0, 0);

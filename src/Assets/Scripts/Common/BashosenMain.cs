@@ -81,8 +81,8 @@ namespace ALDAREX
 		int _soundBGM = 101;
 
 		[SerializeField]
-		[Tooltip("0:Start/1:Clear/2:GameOver/3:BookClose")]
-		int[] _soundEffects = new int[] { 10, 11, 12, 13 };
+		[Tooltip("0:Start/1:Clear/2:GameOver/3:WinBookClose/4:LoseBookClose")]
+		int[] _soundEffects = new int[] { 10, 11, 12, 13, 15 };
 
 		[SerializeField]
 		[Tooltip("ステージ毎にON/OFFsするスロット指定")]
@@ -422,8 +422,7 @@ namespace ALDAREX
 						EndGame(true);
 						_levelDelayTime = 0;
 					}
-
-					if (_levelDelayTime <= 0)
+					else if (_levelDelayTime <= 0)
 					{
 						// アニメーション
 						var l = Mathf.FloorToInt((_rate + 10) / 20f);

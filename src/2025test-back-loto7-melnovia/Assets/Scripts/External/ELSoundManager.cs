@@ -366,6 +366,7 @@ namespace ALDAREX
             if (clip != null)
             {
                 _commonAudio[idx].name = soundName; // 使用した名前をセットする
+                _commonAudio[idx].uniqueID = 0; // 名前での再生はIDを持たない
                 _commonAudio[idx].data[0].clip = clip;
                 _commonAudio[idx].data[0].volume = GetVolume(type);
                 _commonAudio[idx].data[0].loop = loop;
@@ -467,7 +468,7 @@ namespace ALDAREX
                 {
                     foreach (var snd in c.data)
                     {
-                        if (snd.isPlaying)
+                        if (c.name == soundName && snd.isPlaying)
                             return true;
                     }
                 }
@@ -485,6 +486,14 @@ namespace ALDAREX
                 foreach (var snd in _loadedAudio[soundName].data)
                 {
                     snd.Stop();
+                }
+            }
+            else
+            {
+                foreach (var c in _commonAudio)
+                {
+                    if (c.name == soundName)
+                        c.data[0].Stop();
                 }
             }
         }

@@ -171,7 +171,8 @@ public class SpineEventController : MonoBehaviour
                 }
             }
             this._stateComp.AnimationState.TimeScale = 1f;
-            this._stateComp.AnimationState.GetCurrent(0).MixDuration = 0;
+            if (index > 0)
+                this._stateComp.AnimationState.GetCurrent(0).MixDuration = 0;
         }
     }
 

@@ -130,10 +130,10 @@ namespace ALDAREX
         [SerializeField, TooltipAttribute("BGM")]
         private int _soundBGM = 101;        // BGM
 
-        [SerializeField, TooltipAttribute("0:Start/1:Clear/2:GameOver/3:BookClose")]
+        [SerializeField, TooltipAttribute("0:Start/1:Clear/2:GameOver/3:WinBookClose/4:LoseBookClose")]
         private int[] _soundEffects = new int[]
         {
-            10, 11, 12, 13
+            10, 11, 12, 13, 15
         };                                  // 効果音
 
         private bool _showGuide;

@@ -43,7 +43,7 @@ namespace ALDAREX
         }
         public void OnDrag(PointerEventData eventData)
         {
-            if (_isBeginDrag && _event != null) _event(eventData.position.y - _dragStart.y);
+            if (_isBeginDrag && !_pause && _event != null) _event(eventData.position.y - _dragStart.y);
         }
         public void OnEndDrag(PointerEventData eventData)
         {

@@ -107,7 +107,7 @@ namespace ALDAREX
             DOVirtual.DelayedCall(shotInterval, () =>
             {
                 ShotReady();
-            });
+            }).SetLink(gameObject);
         }
     }
 }

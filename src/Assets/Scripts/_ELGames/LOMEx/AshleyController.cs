@@ -332,8 +332,8 @@ namespace ALDAREX
 				else
 				{
 					_movePositions[0] = _movePositions[3];
-					// -p2
-					_movePositions[1] = -_movePositions[2];
+					// p0を挟んでp2の反対側
+					_movePositions[1] = _movePositions[0] + (_movePositions[0] - _movePositions[2]);
 					_movePositions[3] = pos;
 				}
 			}

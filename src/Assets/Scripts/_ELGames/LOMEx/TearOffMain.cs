@@ -42,8 +42,8 @@ namespace ALDAREX
 		private int _soundBreak = 6;
 		[SerializeField, Tooltip("BGM")]
 		private int _soundBGM = 101;
-		[SerializeField, Tooltip("0:Start/1:Clear/2:GameOver/3:BookClose")]
-		private int[] _soundEffects = new int[] { 10, 11, 12, 13 };
+		[SerializeField, Tooltip("0:Start/1:Clear/2:GameOver/3:WinBookClose/4:LoseBookClose")]
+		private int[] _soundEffects = new int[] { 10, 11, 12, 13, 15 };
 		[SerializeField, Tooltip("ステージ毎にON/OFFするスロット指定")]
 		private List<string> _optionSlotInfo = new List<string>();
 
