@@ -116,7 +116,7 @@ namespace ALDAREX
             for (int ii = 0; ii < audioNames.Length; ii++)
             {
                 sound.name = audioNames[ii];
-                sound.type = (VolumeType)Enum.ToObject(typeof(VolumeType), ii);
+                sound.type = (VolumeType)ii;
                 var result = LoadSound(sound);
                 this._commonAudio.Add(result);
             }
@@ -148,7 +148,7 @@ namespace ALDAREX
                 asrc.playOnAwake = false;
                 if (ss.preLoad | forceLoad)
                     asrc.clip = clip;
-                asrc.loop = ss.type == VolumeType.BGM ? true : false;
+                asrc.loop = ss.type == VolumeType.BGM;
 
                 instance.data.Add(asrc);
             }
@@ -192,10 +192,10 @@ namespace ALDAREX
                     if (!ss.preLoad)
                     {
                         // AudioSourceを消して再利用しない対象としてリストに入れる
-                        foreach (var ass in aud.Value.data)
+                        foreach (var asrc in aud.Value.data)
                         {
-                            ass.clip = null;
-                            UnityEngine.GameObject.Destroy(ass);
+                            asrc.clip = null;
+                            UnityEngine.GameObject.Destroy(asrc);
                         }
                         aud.Value.data.Clear();
                         removeList.Add(aud.Key);
@@ -625,7 +625,7 @@ namespace ALDAREX
         /// <returns></returns>
         public float GetFloatData(int index)
         {
-            var type = (VolumeType)Enum.ToObject(typeof(VolumeType), index);
+            var type = (VolumeType)index;
             return GetVolume(type, true);
         }
 
@@ -636,7 +636,7 @@ namespace ALDAREX
         /// <param name="data"></param>
         public void UpdateFloatData(int index, float data)
         {
-            var type = (VolumeType)Enum.ToObject(typeof(VolumeType), index);
+            var type = (VolumeType)index;
             ChangeVolume(type, data, true);
         }
 
