@@ -324,7 +324,7 @@ namespace ALDAREX
                 }
                 if (_bookAnime != null)
                 {
-                    _bookAnime.AnimationState.Complete -= new Spine.AnimationState.TrackEntryDelegate(AnimationState_Complete);
+                    _bookAnime.AnimationState.Complete -= AnimationState_Complete;
                     _bookAnime.AnimationState.SetAnimation(0, "Mbook_GameOk2", false);
                 }
                 HideMessages();
@@ -338,7 +338,7 @@ namespace ALDAREX
         }
 
         /// <summary>
-        /// 脚本表示
+        /// 絵本を閉じる
         /// </summary>
         /// <param name="win"></param>
         void CloseBook(bool win)
@@ -395,7 +395,7 @@ namespace ALDAREX
                                         });
                                     });
                                 }
-                                _bookAnime.AnimationState.Complete += new Spine.AnimationState.TrackEntryDelegate(AnimationState_Complete);
+                                _bookAnime.AnimationState.Complete += AnimationState_Complete;
                             }
                         }
                     }, null);
@@ -418,7 +418,7 @@ namespace ALDAREX
         }
 
         /// <summary>
-        /// タイマ着弾
+        /// 玉の発射
         /// </summary>
         public void OnShot()
         {

@@ -90,11 +90,9 @@ namespace ALDAREX
         /// </summary>
         private void ShotStart()
         {
-            var ball = _ball; var controller = _tbc;
-
-            ball.transform.SetParent(null, true);
-            controller.direction = Quaternion.Euler(0f, 0f, _angle) * Vector2.up * 7.5f;
-            controller.isPause = false;
+            _ball.transform.SetParent(null, true);
+            _tbc.direction = Quaternion.Euler(0f, 0f, _angle) * Vector2.up * 7.5f;
+            _tbc.isPause = false;
 
             if (_main != null)
             {
