@@ -507,20 +507,17 @@ namespace ALDAREX
 
 		void PlaySoundEffect(int type)
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.PlaySoundEffectID(_soundEffects[type]);
+			ELSoundManager.GetInstance().PlaySoundEffectID(_soundEffects[type]);
 		}
 
 		void PlayBGM()
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.PlayBGMID(_soundBGM);
+			ELSoundManager.GetInstance().PlayBGMID(_soundBGM);
 		}
 
 		void StopBGM()
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.Stop(ELSoundManager.VolumeType.BGM);
+			ELSoundManager.GetInstance().Stop(ELSoundManager.VolumeType.BGM);
 		}
 	}
 }

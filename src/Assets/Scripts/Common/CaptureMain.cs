@@ -326,8 +326,7 @@ namespace ALDAREX
 
 		public void OnAttack()
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.PlaySoundEffectID(_soundCatch);
+			ELSoundManager.GetInstance().PlaySoundEffectID(_soundCatch);
 
 			--_lifeCount;
 			if (_lifeCount >= 0)
@@ -344,20 +343,17 @@ namespace ALDAREX
 
 		void PlaySoundEffect(int type)
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.PlaySoundEffectID(_soundEffects[type]);
+			ELSoundManager.GetInstance().PlaySoundEffectID(_soundEffects[type]);
 		}
 
 		void PlayBGM()
 		{
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.PlayBGMID(_soundBGM);
+			ELSoundManager.GetInstance().PlayBGMID(_soundBGM);
 		}
 
 		void StopBGM()
         {
-			ELSoundManager sm = ELSoundManager.GetInstance();
-			sm.Stop(ELSoundManager.VolumeType.BGM);
+			ELSoundManager.GetInstance().Stop(ELSoundManager.VolumeType.BGM);
 		}
 
 		void ChangeRandScale(int level,bool now)
