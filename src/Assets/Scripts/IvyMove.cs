@@ -116,8 +116,7 @@ namespace ALDAREX
             dist.Normalize();
             //向きを揃える
             _spriteIvy.rotation = Quaternion.FromToRotation(Vector3.up, dist);
-            var pos = _spriteIvy.rotation * Vector3.up * (d - 6);
-            _spriteIvy.localPosition = pos;
+            _spriteIvy.localPosition = _spriteIvy.rotation * Vector3.up * (d - 6);
         }
 
         /// <summary>
@@ -137,8 +136,7 @@ namespace ALDAREX
             {
                 _mode = IvyMode.Trace;
                 _sprite.color = Color.clear;
-                var target = hit.collider.gameObject;
-                _traceTransform = target.transform;
+                _traceTransform = hit.collider.gameObject.transform;
                 //オフセットの設定
                 switch (_offsetType)
                 {
@@ -218,15 +216,13 @@ namespace ALDAREX
             if (_mode == IvyMode.Rewind) {
                 // 初期座標に向けて戻る
                 var dist = transform.position - _defaultPosition;
-                var d = dist * (Time.deltaTime * 2);
-                transform.position -= d;
+                transform.position -= dist * (Time.deltaTime * 2);
                 UpdateIvy();
             }
             // 吸着モード
             else if (_mode == IvyMode.Trace)
             {
-                var p = _traceTransform.position + _traceOffset;
-                transform.position = p;
+                transform.position = _traceTransform.position + _traceOffset;
                 UpdateIvy();
             }
         }
@@ -241,8 +237,7 @@ namespace ALDAREX
             dist.Normalize();
             //向きを揃える
             _spriteIvy.rotation = Quaternion.FromToRotation(Vector3.up, dist);
-            var pos = _spriteIvy.rotation * Vector3.up * (d - 6);
-            _spriteIvy.localPosition = pos;
+            _spriteIvy.localPosition = _spriteIvy.rotation * Vector3.up * (d - 6);
         }
     }
 }

@@ -185,8 +185,7 @@ namespace ALDAREX
 
         private void UpdateShot()
         {
-            float dt = Time.deltaTime;
-            _delayWait -= dt;
+            _delayWait -= Time.deltaTime;
             if (_delayWait <= 0.0f)
             {
                 Shot();
@@ -213,8 +212,7 @@ namespace ALDAREX
 				InitPositions(start: false);
             }
             // ベジェ曲線
-            Vector3 vec = GetBezierPoint(_movePositions[0], _movePositions[1], _movePositions[2], _movePositions[3], _moveRate);
-            transform.position = vec;
+            transform.position = GetBezierPoint(_movePositions[0], _movePositions[1], _movePositions[2], _movePositions[3], _moveRate);
         }
 
 		public void ShotParam(int style, float speed, float minAmp, float maxAmp, float minFreq, float maxFreq)

@@ -378,7 +378,6 @@ namespace ALDAREX
 
 		private void SetMasks(int num)
 		{
-			bool b = false;
 			for (int i = 0; i < num; i++)
 			{
 				if (i < _maskNames.Count)
@@ -387,7 +386,6 @@ namespace ALDAREX
 					if (slot != null)
 					{
 						slot.SetColor(Color.clear);
-						b = true;
 					}
 				}
 			}
