@@ -352,7 +352,7 @@ namespace ALDAREX
                 int index = buttonId - _omakeTop;
                 if (!string.IsNullOrEmpty(_omakeScenes[index]))
                 {
-                    SingletonMonoBehaviour<ConfigManager>.GetInstance().SetParam("OmakeMode", (buttonId - _omakeTop));
+                    SingletonMonoBehaviour<ConfigManager>.GetInstance().SetParam("OmakeMode", index);
                     SingletonMonoBehaviour<ConfigManager>.GetInstance().SetParam("ShowUI", 1);
                     UnityEngine.SceneManagement.SceneManager.LoadScene(_omakeScenes[index]);
                 }

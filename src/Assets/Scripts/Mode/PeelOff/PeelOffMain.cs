@@ -701,7 +701,7 @@ namespace ALDAREX
             _autoAnimationIndex = 0;
             _autoAnimationDelay = speed;
             _autoAnimationTime = 0;
-            UpdateAutoAnimation2();
+            ShowAutoAnimationFrame();
         }
 
         private void UpdateAutoAnimation()
@@ -713,19 +713,19 @@ namespace ALDAREX
                 {
                     _autoAnimationTime -= _autoAnimationDelay;
                     _autoAnimationIndex++;
-                    UpdateAutoAnimation2();
+                    ShowAutoAnimationFrame();
                 }
             }
         }
 
-        private void UpdateAutoAnimation2()
+        private void ShowAutoAnimationFrame()
         {
             if (_autoAnimationIndex < _peelDatas[_autoAnimationNum].animations.Count)
             {
-                string slotName = _peelDatas[_autoAnimationNum].animations[_autoAnimationIndex];
-                if (!string.IsNullOrEmpty(slotName))
+                string attachName = _peelDatas[_autoAnimationNum].animations[_autoAnimationIndex];
+                if (!string.IsNullOrEmpty(attachName))
                 {
-                    ChangeAttachment(_peelDatas[_autoAnimationNum].slotName, slotName);
+                    ChangeAttachment(_peelDatas[_autoAnimationNum].slotName, attachName);
                 }
                 else
                 {
