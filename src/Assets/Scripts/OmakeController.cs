@@ -257,14 +257,14 @@ namespace ALDAREX
                         RunAction(act._animes[i0]);
                         i0++;
                     }
-                    var ll = LastAnimeIndex(act._animes,i0);
+                    var lastIndex = LastAnimeIndex(act._animes,i0);
 
                     _actionIndex = i0 + 1;
                     _checkDelay = 2;
                     _actionTemp = act._animes;
                     for (var i = i0; i < act._animes.Count; i++) {
                         if (act._animes[i][0] != '$') { 
-                            var loop = (i == ll);
+                            var loop = (i == lastIndex);
                             if (i == i0) {
                                 _anim.state.SetAnimation(0, act._animes[i], loop);
                             } else {

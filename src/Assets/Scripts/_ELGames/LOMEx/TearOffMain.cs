@@ -144,10 +144,10 @@ namespace ALDAREX
 					rt.localScale = Vector3.one * 3.0f;
 					rt.gameObject.SetActive(true);
 
-					var se = DOTween.Sequence();
-					se.Append(rt.DOScale(1.0f, _delayCount - 0.5f).SetEase(Ease.OutCubic));
-					se.AppendInterval(0.5f);
-					se.OnComplete(() =>
+					var seq = DOTween.Sequence();
+					seq.Append(rt.DOScale(1.0f, _delayCount - 0.5f).SetEase(Ease.OutCubic));
+					seq.AppendInterval(0.5f);
+					seq.OnComplete(() =>
 					{
 						rt.gameObject.SetActive(false);
 						PlayGame();
